@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 
 namespace WGStatus {
+  // Ein Ping-Ergebnis der Historie
+  internal class Sample { public DateTime T; public bool Ok; public long Rtt; }
+
   // Laufzeitzustand JE ZIEL samt Ping-Historie
   internal class TState {
     public const int MaxHist = 250000;   // Sicherheitsdeckel
