@@ -50,7 +50,9 @@ namespace WGStatus.Tests {
           f.AutoItem.PerformClick();
           Assert.False(Autostart.Enabled || f.AutoItem.Checked);
         }
-      } finally { if (before != null) using (RegistryKey k = run()) k.SetValue("WG-Status", before); }
+      } finally {
+        using (RegistryKey k = run()) if (before != null) k.SetValue("WG-Status", before); else k.DeleteValue("WG-Status", false);
+      }
     }
   }
 }
